@@ -6,7 +6,9 @@ using Microsoft.Maui.LifecycleEvents;
 using SkiaSharp.Views.Maui.Controls.Hosting;
 using BrimeVik.Services;
 using BrimeVik.ViewModels;
+#if WINDOWS
 using BrimeVik.WinUI;
+#endif
 using BrimeVik.Views;
 using MauiAppHost = Microsoft.Maui.Hosting.MauiApp;
 
@@ -60,6 +62,7 @@ public static class MauiProgram
         builder.Services.AddTransient<ImportCoursePage>();
         builder.Services.AddTransient<CourseDetailPage>();
 
+#if WINDOWS
         builder.ConfigureLifecycleEvents(events =>
         {
             events.AddWindows(windows =>
@@ -72,6 +75,7 @@ public static class MauiProgram
                 });
             });
         });
+#endif
 
         var app = builder.Build();
         // Runs only after Build, because the logger is resolved from the finished container; App

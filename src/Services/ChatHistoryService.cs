@@ -128,7 +128,7 @@ public class ChatHistoryService
             "System",
             "Conversation summarized to stay within the model's memory limit.",
             DateTime.Now,
-            isSystemMarker: true));
+            IsHandoffDivider: true));
         Save();
     }
 

@@ -9,8 +9,10 @@ public class LessonPlanCatalogService
 {
     /// <summary>
     /// File names are appended directly, so they must be relative paths under this base.
+    /// BRIMEVIK_LESSON_PLANS_URL points it at another library.
     /// </summary>
-    private const string BaseUrl = "https://www.lessonlibrary.example/lesson-plans/";
+    private const string DefaultBaseUrl = "https://www.lessonlibrary.example/lesson-plans/";
+    private static string BaseUrl => Environment.GetEnvironmentVariable("BRIMEVIK_LESSON_PLANS_URL") ?? DefaultBaseUrl;
     // property names in the published .json files don't necessarily match the models' casing
     private static readonly JsonSerializerOptions JsonOptions = new() { PropertyNameCaseInsensitive = true };
 

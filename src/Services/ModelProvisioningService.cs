@@ -32,62 +32,62 @@ namespace BrimeVik.Services
                 // General studying - Qwen2.5-3B (best overall for most subjects)
                 new ModelSpec(
                     Id: "qwen2.5-3b",
-                    ModelRepoId: "Qwen/Qwen2.5-3B-Instruct-GGUF",
+                    HfRepo: "Qwen/Qwen2.5-3B-Instruct-GGUF",
                     FileName: "qwen2.5-3b-instruct-q4_k_m.gguf",
                     ApproxSizeBytes: 2150000000L,
                     MinRamBytes: 8L * Gb,
-                    SuggestedSubjects: new[] { "General studying", "Writing" },
-                    Description: "Well-rounded general tutor and writing helper."),
+                    Subjects: new[] { "General studying", "Writing" },
+                    Blurb: "Well-rounded general tutor and writing helper."),
 
                 // Coding - Qwen2.5-Coder-1.5B (best file balance for low-memory Windows PCs)
                 new ModelSpec(
                     Id: "qwen2.5-coder-1.5b",
-                    ModelRepoId: "Qwen/Qwen2.5-Coder-1.5B-Instruct-GGUF",
+                    HfRepo: "Qwen/Qwen2.5-Coder-1.5B-Instruct-GGUF",
                     FileName: "qwen2.5-coder-1.5b-instruct-q4_k_m.gguf",
                     ApproxSizeBytes: 1120000000L,
                     MinRamBytes: 4L * Gb,
-                    SuggestedSubjects: new[] { "Computer Science", "Coding" },
-                    Description: "Lightweight model tuned for programming help."),
+                    Subjects: new[] { "Computer Science", "Coding" },
+                    Blurb: "Lightweight model tuned for programming help."),
 
                 // Language subjects - Qwen3-1.7B (best for ELA, Spanish, French, Social Science)
                 new ModelSpec(
                     Id: "qwen3-1.7b",
-                    ModelRepoId: "Qwen/Qwen3-1.7B-GGUF",
+                    HfRepo: "Qwen/Qwen3-1.7B-GGUF",
                     FileName: "Qwen3-1.7B-Q4_K_M.gguf",
                     ApproxSizeBytes: 1400000000L,
                     MinRamBytes: 8L * Gb,
-                    SuggestedSubjects: new[] { "ELA", "Spanish", "French", "Social Science" },
-                    Description: "Strong at reading, writing, and language learning."),
+                    Subjects: new[] { "ELA", "Spanish", "French", "Social Science" },
+                    Blurb: "Strong at reading, writing, and language learning."),
 
                 // Math & Science - Phi-3.5-mini (best at STEM reasoning, still very safe)
                 new ModelSpec(
                     Id: "phi-3.5-mini",
-                    ModelRepoId: "bartowski/Phi-3.5-mini-instruct-GGUF",
+                    HfRepo: "bartowski/Phi-3.5-mini-instruct-GGUF",
                     FileName: "Phi-3.5-mini-instruct-Q4_K_M.gguf",
                     ApproxSizeBytes: 2390000000L,
                     MinRamBytes: 8L * Gb,
-                    SuggestedSubjects: new[] { "Math", "Science" },
-                    Description: "Best at STEM reasoning and step-by-step logic."),
+                    Subjects: new[] { "Math", "Science" },
+                    Blurb: "Best at STEM reasoning and step-by-step logic."),
 
                 // Low-RAM fallback - Llama-3.2-3B (for computers with less memory)
                 new ModelSpec(
                     Id: "llama-3.2-3b",
-                    ModelRepoId: "bartowski/Llama-3.2-3B-Instruct-GGUF",
+                    HfRepo: "bartowski/Llama-3.2-3B-Instruct-GGUF",
                     FileName: "Llama-3.2-3B-Instruct-Q4_K_M.gguf",
                     ApproxSizeBytes: 2020000000L,
                     MinRamBytes: 4L * Gb,
-                    SuggestedSubjects: new[] { "General studying" },
-                    Description: "Fast, low-memory model with strong safety guardrails."),
+                    Subjects: new[] { "General studying" },
+                    Blurb: "Fast, low-memory model with strong safety guardrails."),
 
                 // Very minimal fallback - Llama-3.2-1B (smallest and fastest option)
                 new ModelSpec(
                     Id: "llama-3.2-1b",
-                    ModelRepoId: "bartowski/Llama-3.2-1B-Instruct-GGUF",
+                    HfRepo: "bartowski/Llama-3.2-1B-Instruct-GGUF",
                     FileName: "Llama-3.2-1B-Instruct-Q4_K_M.gguf",
                     ApproxSizeBytes: 770000000L,
                     MinRamBytes: 4L * Gb,
-                    SuggestedSubjects: new[] { "General studying" },
-                    Description: "Smallest and fastest option, best for older or low-RAM computers."),
+                    Subjects: new[] { "General studying" },
+                    Blurb: "Smallest and fastest option, best for older or low-RAM computers."),
             };
 
         public string ModelFolder

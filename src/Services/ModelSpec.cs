@@ -15,9 +15,10 @@ public record ModelSpec(
     string Blurb)
 {
     /// <summary>
-    /// HuggingFace file URL for this model.
+    /// HuggingFace file URL for this model. BRIMEVIK_MODEL_HUB_URL points it at another host.
     /// </summary>
-    public string DownloadUrl => $"https://huggingface.co/{HfRepo}/resolve/main/{FileName}";
+    public string DownloadUrl =>
+        $"{(Environment.GetEnvironmentVariable("BRIMEVIK_MODEL_HUB_URL") ?? "https://huggingface.co").TrimEnd('/')}/{HfRepo}/resolve/main/{FileName}";
 
     /// <summary>
     /// Human-readable name derived from this model's HuggingFace repo path

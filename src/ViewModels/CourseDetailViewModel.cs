@@ -218,6 +218,6 @@ public class SectionFlashcardGroup
     }
 
     public string RibbonImageSource => HasAnyAttempt
-        ? RibbonHelper.GetImageSource(PercentCorrect, fresh: true)
+        ? RibbonHelper.GetImageSource(PercentCorrect, small: true)
         : null;
 }

@@ -78,15 +78,4 @@ public partial class ChatPage : ContentPage
         grid.Children.Add(dividerLabel);
         return grid;
     }
-
-    /// <summary>
-    /// Page resources are checked first, then application resources; a key found in neither gives
-    /// null, and the binding then runs without a converter.
-    /// </summary>
-    private IValueConverter FindConverter(string key)
-    {
-        if (Resources.TryGetValue(key, out var value) || Application.Current?.Resources.TryGetValue(key, out value) == true)
-            return value as IValueConverter;
-        return null;
-    }
 }
