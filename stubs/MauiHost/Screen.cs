@@ -80,11 +80,14 @@ public sealed class Screen(AppHost host)
         var targets = ToolbarItems(page).Select(t => ((object)t, t.Text))
             .Concat(Visible(page, 0).Select(v => v.View).Where(IsTappable).Select(v => ((object)v, TextOf(v))))
             .Where(t => t.Item2?.Contains(text, StringComparison.OrdinalIgnoreCase) == true)
-            .Select(t => t.Item1)
             .ToList();
+        // Exact matches win, so "Send" taps the Send button rather than "Send on Enter".
+        var exact = targets.Where(t => string.Equals(t.Item2?.Trim(), text, StringComparison.OrdinalIgnoreCase)).ToList();
+        if (exact.Count >= n)
+            targets = exact;
         if (targets.Count < n)
             return Fail($"Nothing to tap for '{text}'" + (n > 1 ? $" #{n}" : "") + ".");
-        switch (targets[n - 1])
+        switch (targets[n - 1].Item1)
         {
             case ToolbarItem item:
                 ((IMenuItemController)item).Activate();

@@ -3,7 +3,7 @@
 using BrimeVik.StubServer;
 
 int port = args.Length > 0 ? int.Parse(args[0]) : 5080;
-using var server = new StubServer(port);
+using var server = new LoopbackServer(port);
 Console.WriteLine($"Stub server on {server.BaseUrl}");
 Console.WriteLine($"  BRIMEVIK_MODEL_HUB_URL={server.BaseUrl}hub");
 Console.WriteLine($"  BRIMEVIK_LESSON_PLANS_URL={server.BaseUrl}lesson-plans/");

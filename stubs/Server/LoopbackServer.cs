@@ -5,14 +5,14 @@ using System.Net;
 
 namespace BrimeVik.StubServer;
 
-public sealed class StubServer : IDisposable
+public sealed class LoopbackServer : IDisposable
 {
     private static readonly string DataFolder = Path.Combine(AppContext.BaseDirectory, "stub-server-data");
     private static readonly byte[] Model = TinyModel.Build();
 
     private readonly HttpListener _listener = new();
 
-    public StubServer(int port)
+    public LoopbackServer(int port)
     {
         BaseUrl = $"http://127.0.0.1:{port}/";
         _listener.Prefixes.Add(BaseUrl);

@@ -1,0 +1,105 @@
+using BrimeVik.Models;
+using BrimeVik.Services;
+using BrimeVik.StubServer;
+using BrimeVik.ViewModels;
+
+namespace BrimeVik.Tests;
+
+public class ChatTests
+{
+    private static ChatViewModel OpenChat(TestApp app)
+    {
+        app.Do("tap Ask Owl");
+        var vm = app.OnUi(() => (ChatViewModel)app.Host.CurrentPage!.BindingContext);
+        app.WaitFor(() => !vm.IsReviewingHistory, "history reviewed");
+        return vm;
+    }
+
+    [Fact]
+    public void EnterSendsAndOwlAnswersWithTimeAndModel()
+    {
+        var app = TestApp.Ready();
+        var vm = OpenChat(app);
+
+        app.Do("type Ask What is due next?\\n");
+        var reply = app.WaitFor(() => vm.CurrentSession.Messages.FirstOrDefault(m => m.Author == "Owl"), "reply");
+
+        Assert.Equal("What is due next?", vm.CurrentSession.Messages[0].Text);
+        Assert.Equal(TinyModel.Reply, reply.Text);
+        Assert.NotNull(reply.ElapsedSeconds);
+        Assert.Equal("Phi 3.5 mini instruct GGUF", reply.ModelId);
+        Assert.Contains("CPU", app.Screen.Render());
+        Assert.Equal("What is due next?", vm.CurrentSession.DisplayTitle);
+    }
+
+    [Fact]
+    public void WithSendOnEnterOffEnterIsANewlineAndWhitespaceSendsNothing()
+    {
+        var app = TestApp.Ready();
+        var vm = OpenChat(app);
+        app.Do("tap Send on Enter", "type Ask line one\\n");
+        Assert.Equal("line one\n", vm.InputText);
+        Assert.Empty(vm.CurrentSession.Messages);
+
+        app.Do("type Ask    ", "tap Send");
+        Assert.Empty(vm.CurrentSession.Messages);
+    }
+
+    [Fact]
+    public void AFailingTutorAnswersWithAnApology()
+    {
+        var app = TestApp.Ready();
+        var vm = OpenChat(app);
+        var provisioning = app.Get<ModelProvisioningService>();
+        app.OnUi(() => app.Get<LocalTutorService>().UnloadAsync());
+        File.Delete(provisioning.GetModelPath(provisioning.GetActiveModel()));
+
+        app.Do("type Ask Hello?\\n");
+        var reply = app.WaitFor(() => vm.CurrentSession.Messages.FirstOrDefault(m => m.Author == "Owl"), "reply");
+        Assert.Equal("Sorry, I couldn't answer that: Model has not been downloaded yet.", reply.Text);
+        Assert.False(vm.IsBusy);
+    }
+
+    [Fact]
+    public void NewChatSelectAndDeleteKeepTheHistoryAndSurviveARestart()
+    {
+        var app = TestApp.Ready();
+        var vm = OpenChat(app);
+        app.Do("type Ask First question\\n");
+        app.WaitFor(() => vm.CurrentSession.Messages.Count == 2, "reply");
+        var first = vm.CurrentSession;
+
+        app.Do("tap History", "tap New Chat");
+        Assert.NotSame(first, vm.CurrentSession);
+        Assert.Contains("No messages yet", app.Do("tap History"));
+
+        app.Do("tap First question");
+        Assert.Same(first, vm.CurrentSession);
+
+        app.Do("tap History", "tap ✕");
+        Assert.DoesNotContain(first, vm.Sessions);
+        Assert.Same(vm.Sessions[0], vm.CurrentSession);
+
+        var reloaded = new ChatHistoryService();
+        Assert.Equal(vm.Sessions.Select(s => s.Id), reloaded.Sessions.Select(s => s.Id));
+    }
+
+    [Fact]
+    public void ALongChatIsCompactedIntoAHandoffSummary()
+    {
+        var app = TestApp.Ready();
+        var vm = OpenChat(app);
+        // The tiny model's vocabulary spells ordinary text a byte a token.
+        app.OnUi(() => { vm.InputText = new string('a', 3200); return vm.SendCommand.ExecuteAsync(null); });
+        var session = app.WaitFor(() => vm.CurrentSession.HandoffSummary != null ? vm.CurrentSession : null, "handoff");
+
+        Assert.Equal(TinyModel.Reply, session.HandoffSummary);
+        Assert.Equal(2, session.HandoffThroughMessageCount);
+        Assert.True(session.Messages[^1].IsHandoffDivider);
+        Assert.Contains("Conversation summarized to stay within the model's memory limit.", app.Screen.Render());
+
+        app.Do("type Ask And now?\\n");
+        app.WaitFor(() => session.Messages.Count == 5, "reply after the handoff");
+        Assert.Equal(TinyModel.Reply, session.Messages[^1].Text);
+    }
+}
