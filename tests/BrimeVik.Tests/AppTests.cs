@@ -28,7 +28,8 @@ public class AppTests
 
         vm.SelectedRange = Models.StatsRange.Monthly;
         var line = ((Microcharts.AxisBasedChart)vm.LineChart!).Series.First();
-        Assert.Equal(new float?[] { 8f / 3 }, line.Entries.Select(e => e.Value));
+        // Model A's two replies share one day's bucket unless the earlier fell before midnight.
+        Assert.Equal(hour.Hour == 0 ? new float?[] { 2, 4 } : new float?[] { 3 }, line.Entries.Select(e => e.Value));
     }
 
     [Fact]

@@ -76,7 +76,7 @@ public class ChatTests
         app.Do("tap First question");
         Assert.Same(first, vm.CurrentSession);
 
-        app.Do("tap History", "tap ✕");
+        app.Do("tap History", "tap ✕ 2");
         Assert.DoesNotContain(first, vm.Sessions);
         Assert.Same(vm.Sessions[0], vm.CurrentSession);
 
@@ -89,13 +89,15 @@ public class ChatTests
     {
         var app = TestApp.Ready();
         var vm = OpenChat(app);
-        // The tiny model's vocabulary spells ordinary text a byte a token.
-        app.OnUi(() => { vm.InputText = new string('a', 3200); return vm.SendCommand.ExecuteAsync(null); });
+        // The tiny model spells ordinary text a byte a token, so with the guardrail's thousand
+        // this passes the 3072-token threshold and still fits the context.
+        app.OnUi(() => { vm.InputText = new string('a', 2000); return vm.SendCommand.ExecuteAsync(null); });
         var session = app.WaitFor(() => vm.CurrentSession.HandoffSummary != null ? vm.CurrentSession : null, "handoff");
 
         Assert.Equal(TinyModel.Reply, session.HandoffSummary);
-        Assert.Equal(2, session.HandoffThroughMessageCount);
-        Assert.True(session.Messages[^1].IsHandoffDivider);
+        // The tutor compacts before the view model adds the reply, so the divider follows the question.
+        Assert.Equal(1, session.HandoffThroughMessageCount);
+        Assert.True(session.Messages[1].IsHandoffDivider);
         Assert.Contains("Conversation summarized to stay within the model's memory limit.", app.Screen.Render());
 
         app.Do("type Ask And now?\\n");

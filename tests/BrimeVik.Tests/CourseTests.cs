@@ -75,7 +75,8 @@ public class CourseTests
 
         app.Do("tap Import Course", "tap Import again 1", "back", "tap Delete");
         Assert.Contains("Biology 9", app.Answer("Cancel"));
-        Assert.DoesNotContain("Biology 9", app.Do("tap Delete") + app.Answer("Delete"));
+        app.Do("tap Delete");
+        Assert.DoesNotContain("Biology 9", app.Answer("Delete"));
         Assert.Empty(app.Get<BrimeVikCourseService>().Courses);
         Assert.False(File.Exists(Path.Combine(TestApp.AppData, "flashcards", course.Id + ".json")));
     }
