@@ -66,7 +66,9 @@ public partial class ModelStatusService : ObservableObject
             SetState(ModelState.Downloading, $"Downloading {spec.DisplayName}… 0%");
         var progress = new Progress<double>(p =>
         {
-            _downloads[spec.Id] = p;
+            // A report can arrive after the download ended; it must not mark it running again.
+            if (!_downloads.TryGetValue(spec.Id, out var last) || !_downloads.TryUpdate(spec.Id, p, last))
+                return;
             if (IsActive() && State == ModelState.Downloading)
                 StatusMessage = $"Downloading {spec.DisplayName}… {p:0}%";
         });

@@ -2,6 +2,7 @@
 // MauiProgram.CreateMauiApp, opens its window and lets Shell create its pages without native
 // handlers. Alerts wait for an answer from the host's input.
 using System.Reflection;
+using BrimeVik.Services;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Controls.Internals;
@@ -20,13 +21,25 @@ public sealed class AppHost
 
     private static UiThread? _sharedUi;
     private static HostAppInfo? _sharedAppInfo;
+    private static AppHost? _current;
 
     public AppHost(string appDataFolder, Action<string> output)
     {
         Output = output;
         // Essentials and the dispatcher are process-wide in MAUI, so one UI thread serves every
         // app this process starts.
-        Ui = _sharedUi ??= new UiThread();
+        _current = this;
+        if (_sharedUi == null)
+        {
+            _sharedUi = new UiThread();
+            // As the Windows head does: an exception on the UI thread is reported, not fatal.
+            _sharedUi.Error += ex =>
+            {
+                _current?.Output($"ERROR: {ex.GetType().Name}: {ex.Message}");
+                CrashReporter.Report(ex);
+            };
+        }
+        Ui = _sharedUi;
         AppInfoStandIn = _sharedAppInfo ??= new HostAppInfo();
         Launcher = new PrintingLauncher(line => Output(line));
         SetInternal(typeof(Preferences), "SetDefault", new FilePreferences(Directory.CreateDirectory(appDataFolder).FullName));
@@ -35,7 +48,6 @@ public sealed class AppHost
         SetInternal(typeof(Microsoft.Maui.ApplicationModel.Launcher), "SetDefault", Launcher);
         SetInternal(typeof(MainThread), "SetCustomImplementation", new Func<bool>(() => Ui.IsUiThread), new Action<Action>(Ui.Enqueue));
         DispatcherProvider.SetCurrent(Ui);
-        Ui.Error += ex => Output($"ERROR: {ex.GetType().Name}: {ex.Message}");
 
         Ui.Invoke(() =>
         {

@@ -46,10 +46,17 @@ public class AppTests
     public void ACrashIsLoggedAndShownInAnAlert()
     {
         var app = TestApp.Start();
-        CrashReporter.Report(new InvalidOperationException("boom"));
+        Fault();
+        Thread.Sleep(200);
+        GC.Collect();
+        GC.WaitForPendingFinalizers();
         app.WaitFor(() => app.Host.PendingAlert, "alert");
         Assert.Equal("Something went wrong", app.Host.PendingAlert!.Title);
         app.Answer("OK");
         Assert.Contains("boom", File.ReadAllText(CrashReporter.LogPath));
     }
+
+    /// <summary>A task whose failure nobody observes, as App's handler expects.</summary>
+    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+    private static void Fault() => _ = Task.Run(() => throw new InvalidOperationException("boom"));
 }

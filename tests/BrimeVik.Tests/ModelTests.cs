@@ -53,6 +53,8 @@ public class ModelTests
         app.OnUi(() => vm.DownloadModelCommand.ExecuteAsync(row));
         Assert.True(provisioning.IsModelDownloaded(other));
         app.WaitFor(() => app.Get<ModelStatusService>().CanUseModel, "model loaded");
+        app.Host.Settle(TimeSpan.FromSeconds(1));
+        Assert.False(app.Get<ModelStatusService>().IsDownloading(other.Id));
 
         row = app.OnUi(() => vm.Models.Single(r => r.Spec.Id == other.Id));
         _ = app.OnUi(() => { _ = vm.DeleteModelCommand.ExecuteAsync(row); return true; });
