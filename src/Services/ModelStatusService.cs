@@ -63,14 +63,14 @@ public partial class ModelStatusService : ObservableObject
             return;
         bool IsActive() => _provisioning.GetActiveModel().Id == spec.Id;
         if (IsActive())
-            SetState(ModelState.Downloading, $"Downloading {spec.DisplayName}… 0%");
+            SetState(ModelState.Downloading, DownloadingMessage(spec, 0));
         var progress = new Progress<double>(p =>
         {
             // A report can arrive after the download ended; it must not mark it running again.
             if (!_downloads.TryGetValue(spec.Id, out var last) || !_downloads.TryUpdate(spec.Id, p, last))
                 return;
             if (IsActive() && State == ModelState.Downloading)
-                StatusMessage = $"Downloading {spec.DisplayName}… {p:0}%";
+                StatusMessage = DownloadingMessage(spec, p);
         });
         try
         {
@@ -103,7 +103,7 @@ public partial class ModelStatusService : ObservableObject
         _provisioning.SetActiveModel(spec.Id);
         await _tutor.UnloadAsync();
         if (IsDownloading(spec.Id))
-            SetState(ModelState.Downloading, $"Downloading {spec.DisplayName}… {GetDownloadProgress(spec.Id):0}%");
+            SetState(ModelState.Downloading, DownloadingMessage(spec, GetDownloadProgress(spec.Id) ?? 0));
         else if (_provisioning.IsModelDownloaded(spec))
             await LoadActiveModelAsync();
         else
@@ -132,6 +132,9 @@ public partial class ModelStatusService : ObservableObject
         else
             SetState(ModelState.Failed, $"Could not load {spec.DisplayName}.");
     }
+
+    private static string DownloadingMessage(ModelSpec spec, double percent) =>
+        $"Downloading {spec.DisplayName}… {percent:0}%";
 
     private void SetState(ModelState newState, string message)
     {

@@ -10,7 +10,6 @@ public partial class SettingsViewModel : ObservableObject
     private readonly SettingsService _settingsService;
     private readonly ModelProvisioningService _provisioning;
     private readonly ModelStatusService _modelStatus;
-    private readonly LocalTutorService _tutor;
 
     [ObservableProperty]
     private string? canvasIcalUrl;
@@ -21,13 +20,11 @@ public partial class SettingsViewModel : ObservableObject
     public SettingsViewModel(
         SettingsService settingsService,
         ModelProvisioningService provisioning,
-        ModelStatusService modelStatus,
-        LocalTutorService tutor)
+        ModelStatusService modelStatus)
     {
         _settingsService = settingsService;
         _provisioning = provisioning;
         _modelStatus = modelStatus;
-        _tutor = tutor;
         canvasIcalUrl = settingsService.CanvasIcalUrl;
         RefreshModelRows();
     }

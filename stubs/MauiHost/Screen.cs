@@ -19,7 +19,7 @@ public sealed class Screen(AppHost host)
         if (page == null)
             return "(no page)";
         text.AppendLine($"== {page.Title} ==");
-        var toolbar = ToolbarItems(page).Select(t => $"[{t.Text}]");
+        var toolbar = page.ToolbarItems.Select(t => $"[{t.Text}]");
         if (toolbar.Any())
             text.AppendLine("toolbar: " + string.Join(" ", toolbar));
         foreach (var (view, depth) in Visible(page, 0))
@@ -77,7 +77,7 @@ public sealed class Screen(AppHost host)
     {
         var (text, n) = SplitIndex(arg);
         var page = host.CurrentPage!;
-        var targets = ToolbarItems(page).Select(t => ((object)t, t.Text))
+        var targets = page.ToolbarItems.Select(t => ((object)t, t.Text))
             .Concat(Visible(page, 0).Select(v => v.View).Where(IsTappable).Select(v => ((object)v, TextOf(v))))
             .Where(t => t.Item2?.Contains(text, StringComparison.OrdinalIgnoreCase) == true)
             .ToList();
@@ -162,8 +162,6 @@ public sealed class Screen(AppHost host)
         var last = arg.LastIndexOf(' ');
         return last > 0 && int.TryParse(arg[(last + 1)..], out var n) && n > 0 ? (arg[..last], n) : (arg, 1);
     }
-
-    private static IEnumerable<ToolbarItem> ToolbarItems(Page page) => page.ToolbarItems;
 
     private static bool IsTappable(View view) =>
         view is Button || view.GestureRecognizers.OfType<TapGestureRecognizer>().Any();
