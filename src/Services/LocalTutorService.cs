@@ -274,13 +274,15 @@ public class LocalTutorService
         try
         {
             // Generation stops when the model starts writing the next user turn, or after 512
-            // tokens.
+            // tokens. On every turn after a session's first, the executor takes the new prompt's
+            // tokens out of MaxTokens, so the prompt and a margin for the chat template are added.
+            var promptTokens = _context.Tokenize(userPrompt, addBos: false, special: true).Length;
             var responseStream = _session.ChatAsync(
                 new ChatHistory.Message(AuthorRole.User, userPrompt),
                 new InferenceParams
                 {
                     AntiPrompts = new List<string> { "User:" },
-                    MaxTokens = 512,
+                    MaxTokens = 512 + promptTokens + 32,
                     SamplingPipeline = new DefaultSamplingPipeline()
                 });
 

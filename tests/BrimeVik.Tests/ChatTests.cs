@@ -33,6 +33,20 @@ public class ChatTests
     }
 
     [Fact]
+    public void ALaterQuestionOverFiveHundredTwelveTokensIsStillAnswered()
+    {
+        var app = TestApp.Ready();
+        var vm = OpenChat(app);
+        app.Do("type Ask What is due next?\\n");
+        app.WaitFor(() => vm.CurrentSession.Messages.Count == 2, "first reply");
+
+        // The tiny model spells ordinary text a byte a token.
+        app.OnUi(() => { vm.InputText = new string('b', 600); return vm.SendCommand.ExecuteAsync(null); });
+        var reply = app.WaitFor(() => vm.CurrentSession.Messages.Where(m => m.Author == "Owl").Skip(1).FirstOrDefault(), "second reply");
+        Assert.Equal(TinyModel.Reply, reply.Text);
+    }
+
+    [Fact]
     public void WithSendOnEnterOffEnterIsANewlineAndWhitespaceSendsNothing()
     {
         var app = TestApp.Ready();
