@@ -23,19 +23,19 @@ public partial class BrimeVikCourse : ObservableObject
     /// being persisted.
     /// </summary>
     [ObservableProperty]
-    [JsonIgnore]
+    [property: JsonIgnore]
     private string? lastQuizDisplay;
 
     [ObservableProperty]
-    [JsonIgnore]
+    [property: JsonIgnore]
     private double completionProgress;
 
     [ObservableProperty]
-    [JsonIgnore]
+    [property: JsonIgnore]
     private string? notTakenDisplay;
 
     [ObservableProperty]
-    [JsonIgnore]
+    [property: JsonIgnore]
     private string studyButtonText = "Begin Study";
 
     /// <summary>

@@ -14,10 +14,10 @@ public class FlashcardSetStorageService
     private static readonly string FolderPath = Path.Combine(FileSystem.AppDataDirectory, "flashcards");
 
     /// <summary>
-    /// Any read or parse failure returns an empty list. A later save then rewrites the file with
-    /// only what was written after that.
+    /// Any read or parse failure returns an empty list, or null for the saves, which then leave a
+    /// file they could not read as it is instead of replacing the sets it holds.
     /// </summary>
-    public List<FlashcardSet> LoadSets(BrimeVikCourse course)
+    public List<FlashcardSet> LoadSets(BrimeVikCourse course, bool nullOnFailure = false)
     {
         try
         {
@@ -30,7 +30,7 @@ public class FlashcardSetStorageService
         }
         catch
         {
-            return new();
+            return nullOnFailure ? null : new();
         }
     }
 
@@ -38,7 +38,11 @@ public class FlashcardSetStorageService
     // own file. Most-recently-saved sets surface first, same convention as the chat's session list.
     public void SaveSet(BrimeVikCourse course, FlashcardSet set)
     {
-        var sets = LoadSets(course);
+        var sets = LoadSets(course, nullOnFailure: true);
+        if (sets == null)
+        {
+            return;
+        }
         int existing = sets.FindIndex(s => s.Id == set.Id);
         if (existing >= 0)
         {
@@ -55,9 +59,9 @@ public class FlashcardSetStorageService
     // Records a finished attempt on one set of this course; a set not found in this course's file is ignored.
     public void RecordAttempt(BrimeVikCourse course, FlashcardSet set, int score, int total)
     {
-        var sets = LoadSets(course);
+        var sets = LoadSets(course, nullOnFailure: true);
         // Matches by Id only, whatever the set's Source.
-        var match = sets.FirstOrDefault(s => s.Id == set.Id);
+        var match = sets?.FirstOrDefault(s => s.Id == set.Id);
         if (match == null)
         {
             return;
@@ -75,7 +79,11 @@ public class FlashcardSetStorageService
     // user-created sets completely untouched.
     public void SyncBundledSets(BrimeVikCourse course, List<FlashcardSet> newBundledSets)
     {
-        var existing = LoadSets(course);
+        var existing = LoadSets(course, nullOnFailure: true);
+        if (existing == null)
+        {
+            return;
+        }
         var newIds = newBundledSets.Select(s => s.Id).ToHashSet();
 
         // drop bundled sets this course's latest lesson plan version no longer includes at all

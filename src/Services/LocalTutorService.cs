@@ -90,7 +90,7 @@ public class LocalTutorService
     /// </summary>
     volatile bool _isLoading;
     /// <summary>
-    /// Serializes builds, unloads and main-session inference. SemaphoreSlim is not reentrant, so no
+    /// Serializes builds, unloads and all inference. SemaphoreSlim is not reentrant, so no
     /// code holding it may call BuildContextForConversationAsync.
     /// </summary>
     readonly SemaphoreSlim _initLock = new(1, 1);
@@ -184,7 +184,7 @@ public class LocalTutorService
         // Only one retry is made. RetryParseFlashcardsAsync throws if its answer also fails to
         // parse.
         if (result == null)
-            result = await RetryParseFlashcardsAsync(ChatResponseFormatter.Clean(response.Text), ct);
+            result = await RetryParseFlashcardsAsync(prompt, ChatResponseFormatter.Clean(response.Text), ct);
 
         return result;
     }
@@ -217,7 +217,7 @@ public class LocalTutorService
         var result = ParseFlashcards(ChatResponseFormatter.Clean(response.Text));
 
         if (result == null)
-            result = await RetryParseFlashcardsAsync(ChatResponseFormatter.Clean(response.Text), ct);
+            result = await RetryParseFlashcardsAsync(prompt, ChatResponseFormatter.Clean(response.Text), ct);
 
         return result;
     }
@@ -269,7 +269,7 @@ public class LocalTutorService
 
         // Held for the whole stream, so a concurrent build or unload cannot dispose _context
         // mid-generation.
-        await _initLock.WaitAsync(ct);
+        await WaitForSessionLockAsync(ct);
         ModelResponse result;
         try
         {
@@ -327,7 +327,8 @@ public class LocalTutorService
         => AskWithScratchSessionAsync(FLASHCARD_GUARDRAIL, userPrompt, ct);
 
     /// <summary>
-    /// Takes no _initLock and adds nothing to the main session's history.
+    /// Holds _initLock while it runs, so an unload or a model switch cannot dispose the shared
+    /// weights underneath it. Adds nothing to the main session's history.
     /// </summary>
     async Task<ModelResponse> AskWithScratchSessionAsync(string systemPrompt, string userPrompt, CancellationToken ct)
     {
@@ -343,6 +344,7 @@ public class LocalTutorService
         // context/history entirely.
         LLamaContext scratchContext = null;
 
+        await WaitForSessionLockAsync(ct);
         try
         {
             var spec = _modelProvisioning.GetActiveModel();
@@ -401,6 +403,7 @@ public class LocalTutorService
         {
             // Only the per-call context is disposed. The shared weights stay loaded.
             scratchContext?.Dispose();
+            _initLock.Release();
         }
     }
 
@@ -479,20 +482,23 @@ public class LocalTutorService
 
             _session = await Task.Run(() =>
             {
+                var gpuLayerCount = NativeBackendSelector.GetGpuLayerCount(spec.ApproxSizeBytes);
                 // The same model id reuses the loaded weights across conversation switches.
                 if (_weights == null || LoadedModelId != spec.Id)
                 {
-                    _weights?.Dispose();
+                    // The old context and session were created from these weights, so they go
+                    // with them.
+                    ResetSession();
 
                     var modelParamsTmp = new ModelParams(_modelProvisioning.GetModelPath(spec))
                     {
                         ContextSize = 4096,
+                        GpuLayerCount = gpuLayerCount,
                     };
                     _weights = LLamaWeights.LoadFromFile(modelParamsTmp);
                 }
 
                 var processorCount = Environment.ProcessorCount;
-                var gpuLayerCount = NativeBackendSelector.GetGpuLayerCount(spec.ApproxSizeBytes);
                 var modelParams = new ModelParams(_modelProvisioning.GetModelPath(spec))
                 {
                     ContextSize = 4096,
@@ -526,7 +532,8 @@ public class LocalTutorService
                 return session;
             }, ct);
 
-            // Set only after a successful build. A failed build keeps the previous values.
+            // Set only after a successful build. A failed build keeps the previous values, unless
+            // it had already dropped the previous model.
             _activeConversation = conversation;
             LoadedModelId = spec.Id;
         }
@@ -557,6 +564,21 @@ public class LocalTutorService
     /// Null before the first build and after every reset.
     /// </summary>
     public string LoadedModelId { get; private set; }
+
+    /// <summary>
+    /// Takes _initLock with a session loaded. An unload can run between a caller's
+    /// EnsureSessionInitializedAsync and the lock, so the build is then repeated.
+    /// </summary>
+    async Task WaitForSessionLockAsync(CancellationToken ct)
+    {
+        await _initLock.WaitAsync(ct);
+        while (_session == null)
+        {
+            _initLock.Release();
+            await EnsureSessionInitializedAsync(ct);
+            await _initLock.WaitAsync(ct);
+        }
+    }
 
     /// <summary>
     /// Checked without the lock, so two concurrent first calls can each run a build. The lock runs
@@ -649,13 +671,15 @@ public class LocalTutorService
 
     /// <summary>
     /// The first attempt's text is only logged. The retry runs in a fresh scratch session that has
-    /// no history.
+    /// no history, so the first prompt is asked again ahead of the retry's own words.
     /// </summary>
-    async Task<List<FlashcardQuestion>> RetryParseFlashcardsAsync(string firstAttemptRaw, CancellationToken ct)
+    async Task<List<FlashcardQuestion>> RetryParseFlashcardsAsync(string prompt, string firstAttemptRaw, CancellationToken ct)
     {
         _logger.LogWarning("Flashcard generation: first response was not parseable JSON. Raw response:\n{Raw}", firstAttemptRaw);
 
         var retryPrompt = $"""
+            {prompt}
+
             Your previous response was not valid JSON. Respond again with ONLY the JSON object described below — no prose, no markdown fences. {FLASHCARD_FORMAT_INSTRUCTION}
             """;
 

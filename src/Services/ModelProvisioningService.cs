@@ -115,7 +115,9 @@ namespace BrimeVik.Services
         public bool IsSupportedOnThisMachine(ModelSpec spec)
         {
             long freeDisk = GetFreeDiskSpaceBytes();
-            long ram = GetTotalPhysicalMemoryBytes();
+            // The reported total sits a little under the installed memory, since the firmware
+            // reserves some, so it is rounded up to whole GiB: 7.8 GiB on an 8 GB machine counts as 8.
+            long ram = (GetTotalPhysicalMemoryBytes() + Gb - 1) / Gb * Gb;
             return freeDisk >= spec.ApproxSizeBytes && ram >= spec.MinRamBytes;
         }
 
@@ -190,7 +192,8 @@ namespace BrimeVik.Services
 
             // The final name appears only after the whole stream has been written, and
             // IsModelDownloaded checks only that name, so an interrupted download is never treated
-            // as complete.
+            // as complete. The file is closed first, since Windows does not rename an open file.
+            await fileStream.DisposeAsync();
             File.Move(tempPath, modelPath, overwrite: true);
         }
 

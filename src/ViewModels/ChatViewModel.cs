@@ -252,9 +252,11 @@ public partial class ChatViewModel : ObservableObject
         if (wasCurrent)
         {
             // When the open chat is deleted, the first remaining chat opens, or a new one if none
-            // are left.
+            // are left, and becomes the active chat the tutor answers in.
             CurrentSession = Sessions.FirstOrDefault() ?? _historyService.CreateSession();
+            _historyService.SetActive(CurrentSession);
             SyncBusyStateWithPendingRequest();
+            BeginSwitchToSession(CurrentSession);
         }
     }
 
@@ -311,8 +313,13 @@ public partial class ChatViewModel : ObservableObject
         }
         finally
         {
-            _thinkingTimer.Stop();
-            IsBusy = false;
+            // The timer and busy flag belong to the open chat, which may be another one with its
+            // own request pending.
+            if (ReferenceEquals(CurrentSession, session))
+            {
+                _thinkingTimer.Stop();
+                IsBusy = false;
+            }
         }
     }
 

@@ -94,8 +94,14 @@ public class ChatTests
         Assert.DoesNotContain(first, vm.Sessions);
         Assert.Same(vm.Sessions[0], vm.CurrentSession);
 
+        // The tutor moves to the chat left open: a long question there is compacted there.
+        app.WaitFor(() => !vm.IsReviewingHistory, "history reviewed");
+        app.OnUi(() => { vm.InputText = new string('a', 2000); return vm.SendCommand.ExecuteAsync(null); });
+        app.WaitFor(() => vm.CurrentSession.HandoffSummary != null, "handoff in the open chat");
+
         var reloaded = new ChatHistoryService();
         Assert.Equal(vm.Sessions.Select(s => s.Id), reloaded.Sessions.Select(s => s.Id));
+        Assert.Equal(vm.CurrentSession.Id, reloaded.ActiveSessionId);
     }
 
     [Fact]

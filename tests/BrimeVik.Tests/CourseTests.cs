@@ -32,6 +32,13 @@ public class CourseTests
         var stored = new BrimeVikCourseService(storage).Courses.Single();
         Assert.Equal(2, stored.LessonPlan.Sections.Count);
         Assert.Equal(QuestionType.TextEntry, stored.LessonPlan.Sections[0].FlashcardSets[0].Questions[1].Type);
+
+        // A save leaves a course file that no longer parses as it is.
+        var path = Path.Combine(TestApp.AppData, "flashcards", course.Id + ".json");
+        File.WriteAllText(path, File.ReadAllText(path)[..100]);
+        var truncated = File.ReadAllText(path);
+        storage.SaveSet(course, new FlashcardSet { Name = "Mine" });
+        Assert.Equal(truncated, File.ReadAllText(path));
     }
 
     [Fact]
