@@ -105,7 +105,6 @@ namespace BrimeVik.Views
     internal class CanvasCourseTemplateLoader
     {
         public DashboardPage root;
-        public object[] parentValues;
 
         public View LoadDataTemplate()
         {
@@ -124,7 +123,6 @@ namespace BrimeVik.Views
     internal class AssignmentTemplateLoader
     {
         public DashboardPage root;
-        public object[] parentValues;
 
         public View LoadDataTemplate() => (View)root.CreateAssignmentTemplate().CreateContent();
     }
@@ -136,7 +134,6 @@ namespace BrimeVik.Views
     internal class CourseCardTemplateLoader
     {
         public DashboardPage root;
-        public object[] parentValues;
 
         public View LoadDataTemplate()
         {
