@@ -490,12 +490,12 @@ public class LocalTutorService
                     // with them.
                     ResetSession();
 
-                    var modelParamsTmp = new ModelParams(_modelProvisioning.GetModelPath(spec))
+                    var weightsParams = new ModelParams(_modelProvisioning.GetModelPath(spec))
                     {
                         ContextSize = 4096,
                         GpuLayerCount = gpuLayerCount,
                     };
-                    _weights = LLamaWeights.LoadFromFile(modelParamsTmp);
+                    _weights = LLamaWeights.LoadFromFile(weightsParams);
                 }
 
                 var processorCount = Environment.ProcessorCount;
