@@ -10,7 +10,6 @@ using BrimeVik.ViewModels;
 using BrimeVik.WinUI;
 #endif
 using BrimeVik.Views;
-using MauiAppHost = Microsoft.Maui.Hosting.MauiApp;
 
 namespace BrimeVik;
 
@@ -22,7 +21,7 @@ public static class MauiProgram
     /// </summary>
     public static MauiApp CreateMauiApp()
     {
-        var builder = MauiAppHost.CreateBuilder();
+        var builder = MauiApp.CreateBuilder();
         builder
             .UseMauiApp<App>()
             .UseSkiaSharp();

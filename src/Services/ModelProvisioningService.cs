@@ -7,7 +7,6 @@ using System.Net.Http.Headers;
 using System.Runtime.InteropServices;
 using System.Threading;
 using System.Threading.Tasks;
-using BrimeVik.Services;
 
 namespace BrimeVik.Services
 {

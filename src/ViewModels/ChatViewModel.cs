@@ -6,7 +6,6 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using BrimeVik.Models;
 using BrimeVik.Services;
-using RelayCommand = CommunityToolkit.Mvvm.Input.RelayCommand;
 
 namespace BrimeVik.ViewModels;
 
