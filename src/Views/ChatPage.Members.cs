@@ -1,5 +1,4 @@
 using System.Collections.Specialized;
-using Microsoft.Maui.Controls.Internals;
 using BrimeVik.Models;
 using BrimeVik.ViewModels;
 
